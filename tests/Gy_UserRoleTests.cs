@@ -74,14 +74,19 @@ public class Gy_UserRoleTests : IDisposable
         return string.Join(",", tree.Nodes[0].Nodes.Cast<TreeNode>().Where(n => n.Checked).Select(n => (string)n.Tag));
     }
 
+    private static TreeNode Node(TreeView tree, string code)
+    {
+        return tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => (string)n.Tag == code);
+    }
+
     private static void Select(TreeView tree, string code)
     {
-        tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => (string)n.Tag == code);
+        tree.SelectedNode = Node(tree, code);
     }
 
     private static void Tick(TreeView tree, string code, bool ticked)
     {
-        tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => (string)n.Tag == code).Checked = ticked;
+        Node(tree, code).Checked = ticked;
     }
 
     [Fact]
