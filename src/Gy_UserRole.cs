@@ -597,8 +597,7 @@ namespace ZENLEREX.Client.Gy
             else
             {
                 MessageWindow.Show(dsRecieve.Tables["Exception"].Rows[0]["Message"].ToString().Trim(), StaticVariable.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // Clears the user tree, not the tv argument, when the service call fails.
-                tvUser.Nodes.Clear();
+                tv.Nodes.Clear();
                 return false;
             }
         }
