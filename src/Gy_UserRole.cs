@@ -414,18 +414,16 @@ namespace ZENLEREX.Client.Gy
 
                 // Every output row pairs the selected user with one checked role. If the user tree
                 // is empty, the user code stays empty.
-                string rolecode = "";
+                string usercode = "";
                 if (tvUser.Nodes.Count > 0)
-                    rolecode = tvUser.SelectedNode.Tag.ToString();
+                    usercode = tvUser.SelectedNode.Tag.ToString();
 
                 System.Data.DataRow dtRow = null;
 
                 for (int i = 0; i < dtParent.Rows.Count; i++)
                 {
                     dtRow = TreeTable.NewRow();
-                    // The code of the selected user tree node is stored in the UserCode column
-                    // even though the variable is named rolecode.
-                    dtRow["UserCode"] = rolecode;
+                    dtRow["UserCode"] = usercode;
                     string sValue = dtParent.Rows[i]["Value"].ToString();
                     dtRow["RoleCode"] = sValue;
                     TreeTable.Rows.Add(dtRow);
@@ -442,18 +440,16 @@ namespace ZENLEREX.Client.Gy
                 TreeTable.Columns.Add("UserCode");
                 TreeTable.Columns.Add("RoleCode");
 
-                string usercode = "";
+                string rolecode = "";
                 if (tvFunction.Nodes.Count > 0)
-                    usercode = tvFunction.SelectedNode.Tag.ToString();
+                    rolecode = tvFunction.SelectedNode.Tag.ToString();
 
                 System.Data.DataRow dtRow = null;
 
                 for (int i = 0; i < dtParent.Rows.Count; i++)
                 {
                     dtRow = TreeTable.NewRow();
-                    // The variable named usercode holds the selected role's code and is written to
-                    // the RoleCode column.
-                    dtRow["RoleCode"] = usercode;
+                    dtRow["RoleCode"] = rolecode;
                     string sValue = dtParent.Rows[i]["Value"].ToString();
                     dtRow["UserCode"] = sValue;
                     TreeTable.Rows.Add(dtRow);
