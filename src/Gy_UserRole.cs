@@ -574,8 +574,7 @@ namespace ZENLEREX.Client.Gy
             {
                 // A copy of the received table is kept in StaticFunctionTable.
                 StaticFunctionTable = dsRecieve.Tables["BaseSetDataTable"].Copy();                
-                DataTable dt = new DataTable();
-                dt = dsRecieve.Tables["BaseSetDataTable"].Copy();
+                DataTable dt = dsRecieve.Tables["BaseSetDataTable"].Copy();
                 // SelectRole is 0 only during the first load, when the role tree is built from
                 // scratch. After that, only the check marks of the existing nodes are refreshed.
                 if (SelectRole == 0)
@@ -643,8 +642,7 @@ namespace ZENLEREX.Client.Gy
                 if (ZENLEREX.Win.Common.StaticVariable.sZENLEREXWebService.Execute(dsSend, ref dsRecieve))
                 {
   
-                    DataTable dt = new DataTable();
-                    dt = dsRecieve.Tables["BaseSetDataTable"];
+                    DataTable dt = dsRecieve.Tables["BaseSetDataTable"];
 
                     // As in QueryOperation, the first call builds the tree and later calls only
                     // refresh check marks.
@@ -697,8 +695,6 @@ namespace ZENLEREX.Client.Gy
                 {
                     foreach (DataRow r in Dr_User)
                         Dt_User.Rows.Add(r.ItemArray);
-                    DataSet ds = new DataSet();
-                    ds.Tables.Add(Dt_User);
 
                     // The filtered rows rebuild the whole user tree, including a new root node.
                     this.AddUserTreeNode(Dt_User, tv);
@@ -838,7 +834,7 @@ namespace ZENLEREX.Client.Gy
                 {
                     DataRow row = dtCodeHelp.Rows[i];
                     string strName = row[sNameField].ToString().Trim();
-                    string code = row[sCodeField].ToString().Trim(); ;
+                    string code = row[sCodeField].ToString().Trim();
                     int flag = int.Parse(row["Flag"].ToString());
                     TreeNode node = new TreeNode("(" + code + ")" + strName);
                     node.Tag = code;
@@ -1017,16 +1013,6 @@ namespace ZENLEREX.Client.Gy
         /// <returns></returns>
         private System.Windows.Forms.TreeNode UserTreeCallRecursive(System.Windows.Forms.TreeView treeView, DataTable dt)
         {
-            // _flag records whether any row has Flag "0", but nothing reads it afterwards.
-            int _flag = 1;
-            for (int i = 0; i < dt.Rows.Count; i++)
-            {
-                if (dt.Rows[i]["Flag"].ToString() == "0")
-                {
-                    _flag = 0;
-                    break;
-                }
-            }
             System.Windows.Forms.TreeNodeCollection nodes = treeView.Nodes;
             foreach (System.Windows.Forms.TreeNode treeNode in nodes)
             {
@@ -1070,15 +1056,6 @@ namespace ZENLEREX.Client.Gy
         /// <returns></returns>
         private System.Windows.Forms.TreeNode RoleTreeCallRecursive(System.Windows.Forms.TreeView treeView, DataTable dt)
         {
-            int _flag = 1;
-            for (int i = 0; i < dt.Rows.Count; i++)
-            {
-                if (dt.Rows[i]["Flag"].ToString() == "0")
-                {
-                    _flag = 0;
-                    break;
-                }
-            }
             System.Windows.Forms.TreeNodeCollection nodes = treeView.Nodes;
             foreach (System.Windows.Forms.TreeNode treeNode in nodes)
             {
